@@ -126,11 +126,10 @@ namespace PitReparador
                 MethodInfo methodHaveRepairable = AccessTools.Method(typeof(InventoryGui), "HaveRepairableItems");
                 if (methodHaveRepairable != null)
                 {
-                    var parameters = methodHaveRepairable.GetParameters();
                     // The game method may take one bool or none. For the one-bool form the
                     // delegate is bound with false, so callers always see a single-argument
                     // signature.
-                    if (parameters.Length == 1) // Versão com um parâmetro bool
+                    if (methodHaveRepairable.GetParameters().Length == 1) // Versão com um parâmetro bool
                     {
                         Func<InventoryGui, bool, bool> del = AccessTools.MethodDelegate<Func<InventoryGui, bool, bool>>(methodHaveRepairable);
                         _haveRepairableItems = (gui) => del(gui, false);
@@ -145,8 +144,7 @@ namespace PitReparador
                 MethodInfo methodRepairOne = AccessTools.Method(typeof(InventoryGui), "RepairOneItem");
                 if (methodRepairOne != null)
                 {
-                    var parameters = methodRepairOne.GetParameters();
-                    if (parameters.Length == 1) // Versão com um parâmetro bool
+                    if (methodRepairOne.GetParameters().Length == 1) // Versão com um parâmetro bool
                     {
                         Action<InventoryGui, bool> del = AccessTools.MethodDelegate<Action<InventoryGui, bool>>(methodRepairOne);
                         _repairOneItem = (gui) => del(gui, false);
@@ -161,8 +159,7 @@ namespace PitReparador
                 MethodInfo methodUpdateRepair = AccessTools.Method(typeof(InventoryGui), "UpdateRepair");
                 if (methodUpdateRepair != null)
                 {
-                    var parameters = methodUpdateRepair.GetParameters();
-                    if (parameters.Length == 1) // Versão com um parâmetro bool
+                    if (methodUpdateRepair.GetParameters().Length == 1) // Versão com um parâmetro bool
                     {
                         Action<InventoryGui, bool> del = AccessTools.MethodDelegate<Action<InventoryGui, bool>>(methodUpdateRepair);
                         _updateRepair = (gui) => del(gui, false);
@@ -177,8 +174,7 @@ namespace PitReparador
                 MethodInfo methodUpdateCraftingPanel = AccessTools.Method(typeof(InventoryGui), "UpdateCraftingPanel");
                 if (methodUpdateCraftingPanel != null)
                 {
-                    var parameters = methodUpdateCraftingPanel.GetParameters();
-                    if (parameters.Length == 1) // Versão com um parâmetro bool
+                    if (methodUpdateCraftingPanel.GetParameters().Length == 1) // Versão com um parâmetro bool
                     {
                         Action<InventoryGui, bool> del = AccessTools.MethodDelegate<Action<InventoryGui, bool>>(methodUpdateCraftingPanel);
                         _updateCraftingPanel = (gui) => del(gui, false);
@@ -342,8 +338,7 @@ namespace PitReparador
 
                 if (ShowNotification.Value)
                 {
-                    string message = GetRepairNotification(repairedCount);
-                    player.Message(MessageHud.MessageType.Center, message);
+                    player.Message(MessageHud.MessageType.Center, GetRepairNotification(repairedCount));
                 }
 
                 string stationName = station != null ? station.m_name : "Bancada";
@@ -383,8 +378,7 @@ namespace PitReparador
                 CraftingStation station = CraftingStation.m_allStations[i];
                 if (station != null)
                 {
-                    float range = station.GetStationBuildRange();
-                    if (Vector3.Distance(station.transform.position, pos) <= range)
+                    if (Vector3.Distance(station.transform.position, pos) <= station.GetStationBuildRange())
                     {
                         return true;
                     }
@@ -642,8 +636,7 @@ namespace PitReparador
                 // Notificação amigável
                 if (HammerAreaRepairNotification.Value)
                 {
-                    string message = GetHammerRepairNotification(repairedCount);
-                    player.Message(MessageHud.MessageType.TopLeft, message);
+                    player.Message(MessageHud.MessageType.TopLeft, GetHammerRepairNotification(repairedCount));
                 }
 
                 Log.LogInfo($"[{ModName}] {repairedCount} estrutura(s) reparada(s) em área (Raio: {clampedRadius}m).");
