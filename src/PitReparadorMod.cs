@@ -255,10 +255,10 @@ namespace PitReparador
 
             int repairedCount = 0;
             // Limite de iterações dinâmico: tamanho do inventário + 10 para evitar loops infinitos
-            int maxInventorySize = player.GetInventory()?.GetAllItems()?.Count ?? 0;
+            int inventoryItemCount = player.GetInventory()?.GetAllItems()?.Count ?? 0;
             // Gives at least 100 passes. With an inventory of 200 items the cap becomes 210, so
             // every item can get one pass even if each pass repairs a single item.
-            int maxIterations = Math.Max(100, maxInventorySize + 10);
+            int maxIterations = Math.Max(100, inventoryItemCount + 10);
             int iterations = 0;
             // Keeps the station's own effect list so the finally block can put it back. If this
             // were read after the swap, the silent list would stay on the station for good.
