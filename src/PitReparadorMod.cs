@@ -505,8 +505,7 @@ namespace PitReparador
             else centerPos = player.transform.position;
 
             // Clamps to 1 to 150 even though the config range is 5 to 100, as a guard for
-            // hand-edited values. Squared for sqrMagnitude compares: with a radius of 30 the
-            // compare value is 900.
+            // hand-edited values. Squared for sqrMagnitude compares.
             float clampedRadius = Mathf.Clamp(HammerAreaRepairRadius.Value, 1f, 150f);
             float radiusSq = clampedRadius * clampedRadius;
             int maxPieces = Math.Max(1, HammerAreaRepairMaxPieces.Value);
@@ -614,8 +613,7 @@ namespace PitReparador
                 float staminaCost = player.GetBuildStamina();
                 if (HammerAreaRepairStaminaDrainPerPiece.Value)
                 {
-                    // Applied per piece when the option is set. For example, a build stamina of 10
-                    // and 25 pieces drains 250.
+                    // Applied per piece when the option is set.
                     staminaCost *= repairedCount;
                 }
                 player.UseStamina(staminaCost);
@@ -697,7 +695,6 @@ namespace PitReparador
             if (!__instance.InUseDistance(user)) return;
 
             // CheckUsable runs after the range test and uses the station's own usability rules.
-            // Its false argument is passed as is.
             if (!__instance.CheckUsable(Player.m_localPlayer, false)) return;
 
             // Executa o reparo automático em lote
